@@ -21,6 +21,14 @@ namespace MelnoVo.Tests
             return app;
         }
 
+        protected static async Task Guardar()
+        {
+            foreach (var (clave, valor) in new[] { ("Cliente", "demo"), ("Username", "ana"), ("Password", "secreto"), ("Recordar", "true") })
+            {
+                await SecureStorage.SetAsync(clave, valor);
+            }
+        }
+
         protected static T Campo<T>(string nombre) where T : Element => Telefono.Pagina.GetVisualTreeDescendants().OfType<T>().First(e => e.StyleId == nombre);
 
         protected static bool Visible(string nombre) => Telefono.Visibles(Telefono.Pagina).Any(e => e.StyleId == nombre);
@@ -42,10 +50,7 @@ namespace MelnoVo.Tests
             Assert.True(Visible("Cliente") && Visible("Username") && Visible("Password"));
             Assert.False(Campo<CheckBox>("chkRecordar").IsChecked);
 
-            await SecureStorage.SetAsync("Cliente", "demo");
-            await SecureStorage.SetAsync("Username", "ana");
-            await SecureStorage.SetAsync("Password", "secreto");
-            await SecureStorage.SetAsync("Recordar", "true");
+            await Guardar();
             Arrancar();
             Assert.False(Visible("Cliente"));
             Assert.Equal(["demo", "ana", "secreto"], new[] { "Cliente", "Username", "Password" }.Select(n => Campo<Entry>(n).Text));

@@ -142,7 +142,7 @@ namespace MelnoVo.Views
                 await SecureStorage.SetAsync("Cliente", Cliente.Text);
 
 
-                var myurl = $"https://hrportal.example/{Cliente.Text}/app/recuperarpasswordapp.aspx";
+                var myurl = $"{BaseUrl}/{Cliente.Text}/app/recuperarpasswordapp.aspx";
 
                 await Shell.Current.GoToAsync($"/resetpassword?cliente={Cliente.Text}");
             }
@@ -260,7 +260,7 @@ namespace MelnoVo.Views
             var resposta = new AppResponse();
             try
             {
-                resposta = await GetRedirectedUrl($"https://hrportal.example/{this.Cliente.Text}/LoginApp.aspx?data1={textBase64Username}&data2={textBase64Password}");
+                resposta = await GetRedirectedUrl($"{BaseUrl}/{this.Cliente.Text}/LoginApp.aspx?data1={textBase64Username}&data2={textBase64Password}");
             }
             catch (Exception)
             {
