@@ -1,5 +1,4 @@
-// The host example: starts MelnoVo on the MAUI stand-in and plays the phone. It prints the screen, then reads one
-// command a line: "type <entry> <text>", "tap <what>", "back", "go <url>"; it ends on end of input or when the app quits.
+// The host example: starts MelnoVo on the MAUI stand-in and plays the phone (see README).
 using MelnoVo;
 
 var app = MauiProgram.CreateMauiApp().CreateApplication();
@@ -29,7 +28,7 @@ public static class Telefono
 
     static string Texto(Element e) => e switch { Label l => l.Text, Button b => b.Text, Entry en => en.Placeholder, _ => null };
 
-    // lo que recibe un toque: el botón o la vista con un Tapped más cercanos, subiendo por los padres
+    // lo que recibe un toque: el botón o la vista con gestos más cercanos, subiendo por los padres
     static View Destino(Element e) => e == null || e is Button || e is View { GestureRecognizers.Count: > 0 } ? (View)e : Destino(e.Parent);
 
     public static void Ejecutar(string linea)
@@ -65,7 +64,7 @@ public static class Telefono
         Esperar();
     }
 
-    // espera (como mucho 30 s) a que la app acabe su trabajo: ningún indicador de actividad en marcha
+    // espera (30 s como mucho) a que ningún indicador de actividad esté en marcha
     public static bool Esperar() => SpinWait.SpinUntil(() =>
     {
         try

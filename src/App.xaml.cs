@@ -1,12 +1,11 @@
-namespace MelnoVo
-{
-    public partial class App : Application
-    {
-        public App()
-        {
-            InitializeComponent();
+namespace MelnoVo;
 
-            MainPage = new AppShell();
-        }
+public partial class App : Application
+{
+    public App()
+    {
+        InitializeComponent();
+
+        MainPage = new AppShell();
     }
 }

@@ -1,17 +1,16 @@
 using CommunityToolkit.Maui;
 
-namespace MelnoVo
-{
-    public static class MauiProgram
-    {
-        public static MauiApp CreateMauiApp()
-        {
-            var builder = MauiApp.CreateBuilder();
-            builder
-                .UseMauiApp<App>()
-                .UseMauiCommunityToolkit();
+namespace MelnoVo;
 
-            return builder.Build();
-        }
+public static class MauiProgram
+{
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .UseMauiCommunityToolkit();
+
+        return builder.Build();
     }
 }

@@ -1,11 +1,10 @@
-namespace MelnoVo.Models
+namespace MelnoVo.Models;
+
+public class AppResponse
 {
-    public class AppResponse
-    {
-        public AppConstant.ResponseStatus Success { get; set; }
+    public AppConstant.ResponseStatus Success { get; set; }
 
-        public string ErrorText { get; set; }
+    public string ErrorText { get; set; }
 
-        public string url { get; set; }
-    }
+    public string url { get; set; }
 }

@@ -1,16 +1,15 @@
-namespace MelnoVo.Platforms
+namespace MelnoVo.Platforms;
+
+public static class KeyboardHelper
 {
-    public static class KeyboardHelper
+    /// <summary>
+    /// Treu el focus dels camps de la pàgina actual, i així s'amaga el teclat
+    /// </summary>
+    public static void HideKeyboard()
     {
-        /// <summary>
-        /// Treu el focus dels camps de la pàgina actual, i així s'amaga el teclat
-        /// </summary>
-        public static void HideKeyboard()
+        foreach (var entry in Shell.Current.CurrentPage.GetVisualTreeDescendants().OfType<Entry>())
         {
-            foreach (var entry in Shell.Current.CurrentPage.GetVisualTreeDescendants().OfType<Entry>())
-            {
-                entry.Unfocus();
-            }
+            entry.Unfocus();
         }
     }
 }

@@ -2,6 +2,7 @@
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.Maui.Graphics;
 
@@ -93,46 +94,20 @@ public sealed class XamlLoader
         var p = target.GetType().GetProperty(name);
         if (text.StartsWith("{Binding"))
         {
-            if (p != null) ((BindableObject)target).SetBinding(new BindableProperty(name), Arguments(text)[0].Replace("Path=", ""));
+            if (p != null) ((BindableObject)target).SetBinding(new BindableProperty(name), Regex.Match(text, @"\{Binding (Path=)?(\w+)").Groups[2].Value);
             return;
         }
         var value = text.StartsWith('{') ? Markup(text) : text;
         if (p?.CanWrite == true) p.SetValue(target, value is string s ? Convert(s, p.PropertyType) : value);
     }
 
+    // {StaticResource Key}, or {AppThemeBinding Light=..., Dark=...}: each of its values resolved, the Light one taken
     object Markup(string text)
     {
-        var args = Arguments(text);
-        if (text.StartsWith("{StaticResource")) return Resource(args[0]);
-        if (!text.StartsWith("{AppThemeBinding")) throw new NotSupportedException(text);
-        object light = null;
-        foreach (var arg in args)
-        {
-            var kv = arg.Split('=', 2);
-            var value = kv[1].Trim().StartsWith('{') ? Markup(kv[1].Trim()) : kv[1].Trim();
-            if (kv[0].Trim() == "Light") light = value;
-        }
-        return light;
-    }
-
-    // the arguments of a markup extension, split on the commas outside braces
-    static List<string> Arguments(string text)
-    {
-        var body = text.Trim()[1..^1].Trim();
-        var args = new List<string>();
-        int depth = 0, start = body.IndexOf(' ') + 1;
-        if (start == 0) return args;
-        for (var i = start; i <= body.Length; i++)
-        {
-            if (i == body.Length || (body[i] == ',' && depth == 0))
-            {
-                args.Add(body[start..i].Trim());
-                start = i + 1;
-            }
-            else if (body[i] == '{') depth++;
-            else if (body[i] == '}') depth--;
-        }
-        return args;
+        if (text.StartsWith("{StaticResource ")) return Resource(text[16..^1].Trim());
+        if (!text.StartsWith("{AppThemeBinding ")) throw new NotSupportedException(text);
+        return Regex.Matches(text, @"(\w+)=(\{[^}]*\}|[^,}]*)")
+            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.StartsWith('{') ? Markup(m.Groups[2].Value) : m.Groups[2].Value.Trim())["Light"];
     }
 
     object Resource(string key)

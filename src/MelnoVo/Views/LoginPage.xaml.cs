@@ -144,7 +144,7 @@ namespace MelnoVo.Views
 
                 var myurl = $"{BaseUrl}/{Cliente.Text}/app/recuperarpasswordapp.aspx";
 
-                await Shell.Current.GoToAsync($"/resetpassword?cliente={Cliente.Text}");
+                await Shell.Current.GoToAsync($"/resetpassword?cliente={Cliente.Text}", true, new Dictionary<string, object>() { { "url", myurl } });
             }
             catch (Exception)
             {
