@@ -32,9 +32,10 @@ public class LoginTests(Portal portal) : ConApp, IClassFixture<Portal>
         Assert.Null(await SecureStorage.GetAsync("Password"));
 
         await Shell.Current.GoToAsync("//login?r=RETURN");
+        var login = Telefono.Pagina;
         Hacer("type Cliente demo", "type Identificador ana", "type Contraseña secreto", "tap Recordar", "tap Acceder");
         Assert.Equal("home", Shell.Current.CurrentRoute);
-        Assert.DoesNotContain(Telefono.Pagina.GetVisualTreeDescendants(), e => e is Entry { IsFocused: true });
+        Assert.DoesNotContain(login.GetVisualTreeDescendants(), e => e is Entry { IsFocused: true });
         Arrancar();
         Assert.False(Visible("Cliente"));
         Assert.Equal(("ana", "secreto", true), (Campo<Entry>("Username").Text, Campo<Entry>("Password").Text, Campo<CheckBox>("chkRecordar").IsChecked));
