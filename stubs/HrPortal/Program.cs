@@ -8,8 +8,7 @@ var app = WebApplication.Create(args);
 app.MapGet("/{cliente}/{**pagina}", (string cliente, string pagina, string data1, string data2) =>
 {
     if (!clientes.TryGetValue(cliente, out var usuarios)) return Results.NotFound();
-    // data1 y data2 llegan en base64, sin escapar: un "+" se lee como espacio
-    string Texto(string base64) => Encoding.UTF8.GetString(Convert.FromBase64String((base64 ?? "").Replace(' ', '+')));
+    string Texto(string base64) => Encoding.UTF8.GetString(Convert.FromBase64String(base64 ?? ""));
     return pagina.ToLowerInvariant() switch
     {
         "loginapp.aspx" => Results.Redirect(usuarios.TryGetValue(Texto(data1), out var clave) && clave == Texto(data2) ? $"/{cliente}/app/Inicio.aspx" : $"/{cliente}/DatosIncorrectos.aspx"),

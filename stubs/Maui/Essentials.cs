@@ -43,6 +43,12 @@ public static class Permissions
     }
 }
 
+// the stand-in phone has no UI thread of its own: every thread counts as its main thread
+public static class MainThread
+{
+    public static void BeginInvokeOnMainThread(Action action) => action();
+}
+
 public enum DevicePlatform { Unknown, Android, iOS }
 
 public static class DeviceInfo

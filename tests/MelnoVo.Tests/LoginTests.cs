@@ -33,12 +33,12 @@ public class LoginTests(Portal portal) : ConApp, IClassFixture<Portal>
 
         await Shell.Current.GoToAsync("//login?r=RETURN");
         var login = Telefono.Pagina;
-        Hacer("type Cliente demo", "type Identificador ana", "type Contraseña secreto", "tap Recordar", "tap Acceder");
+        Hacer("type Cliente demo", "type Identificador marta", "type Contraseña mi>clave", "tap Recordar", "tap Acceder");
         Assert.Equal("home", Shell.Current.CurrentRoute);
         Assert.DoesNotContain(login.GetVisualTreeDescendants(), e => e is Entry { IsFocused: true });
         Arrancar();
         Assert.False(Visible("Cliente"));
-        Assert.Equal(("ana", "secreto", true), (Campo<Entry>("Username").Text, Campo<Entry>("Password").Text, Campo<CheckBox>("chkRecordar").IsChecked));
+        Assert.Equal(("marta", "mi>clave", true), (Campo<Entry>("Username").Text, Campo<Entry>("Password").Text, Campo<CheckBox>("chkRecordar").IsChecked));
     }
 
     [Fact]

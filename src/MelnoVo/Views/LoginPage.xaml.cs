@@ -142,7 +142,7 @@ namespace MelnoVo.Views
                 await SecureStorage.SetAsync("Cliente", Cliente.Text);
 
 
-                var myurl = $"{BaseUrl}/{Cliente.Text}/app/recuperarpasswordapp.aspx";
+                var myurl = $"{BaseUrl}/{Uri.EscapeDataString(Cliente.Text)}/app/recuperarpasswordapp.aspx";
 
                 await Shell.Current.GoToAsync($"/resetpassword?cliente={Cliente.Text}", true, new Dictionary<string, object>() { { "url", myurl } });
             }
@@ -234,7 +234,7 @@ namespace MelnoVo.Views
                 {
                     await SecureStorage.SetAsync("Password", this.Password.Text);
                 }
-                MostrarCliente.IsVisible = false;
+                MainThread.BeginInvokeOnMainThread(() => MostrarCliente.IsVisible = false);
 
             }
             else
@@ -244,7 +244,7 @@ namespace MelnoVo.Views
                 SecureStorage.Remove("Password");
             }
 
-            this.Recordar.Padding = MostrarCliente.IsVisible ? new Thickness(10, 50) : new Thickness(50, 50);
+            MainThread.BeginInvokeOnMainThread(() => this.Recordar.Padding = MostrarCliente.IsVisible ? new Thickness(10, 50) : new Thickness(50, 50));
         }
 
         private void RecordarDatos(object sender, EventArgs e)
@@ -260,7 +260,7 @@ namespace MelnoVo.Views
             var resposta = new AppResponse();
             try
             {
-                resposta = await GetRedirectedUrl($"{BaseUrl}/{this.Cliente.Text}/LoginApp.aspx?data1={textBase64Username}&data2={textBase64Password}");
+                resposta = await GetRedirectedUrl($"{BaseUrl}/{Uri.EscapeDataString(this.Cliente.Text)}/LoginApp.aspx?data1={Uri.EscapeDataString(textBase64Username)}&data2={Uri.EscapeDataString(textBase64Password)}");
             }
             catch (Exception)
             {
