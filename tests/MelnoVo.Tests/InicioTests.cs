@@ -74,9 +74,9 @@ public class InicioTests : ConApp
         Arrancar();
         var login = (LoginPage)Telefono.Pagina;
         Assert.Equal(PermissionStatus.Unknown, await Permissions.CheckStatusAsync<Permissions.StorageRead>());
-        Assert.Equal(PermissionStatus.Granted, await login.CheckAndRequestLocationPermission());
+        Assert.Equal(PermissionStatus.Granted, await login.CheckAndRequestStorageReadPermission());
         Assert.Equal(PermissionStatus.Granted, await Permissions.CheckStatusAsync<Permissions.StorageRead>());
-        Assert.Equal(PermissionStatus.Granted, await login.CheckAndRequestLocationPermission());
+        Assert.Equal(PermissionStatus.Granted, await login.CheckAndRequestStorageReadPermission());
     }
 
     [Fact]

@@ -86,7 +86,7 @@ namespace MelnoVo.Views
         /// Comprovem si tenim els permisos de lectura sobre l'emmagatzemament del mòbil
         /// </summary>
         /// <returns></returns>
-        public async Task<PermissionStatus> CheckAndRequestLocationPermission()
+        public async Task<PermissionStatus> CheckAndRequestStorageReadPermission()
         {
             PermissionStatus status;
 
